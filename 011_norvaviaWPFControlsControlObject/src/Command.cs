@@ -14,7 +14,7 @@ namespace norvavia.WPF.Controls.ControlObjects
         IVariable canExecuteReply = null;
         IVariable canExecuteChanged = null;
         IVariable execute = null;
-        PropertyAccess access = PropertyAccess.Undefine;
+        PropertyAccess access = PropertyAccess.NotSet;
         #region command implements
         bool canExecuteFlag = true;
         public event EventHandler CanExecuteChanged;
@@ -80,8 +80,8 @@ namespace norvavia.WPF.Controls.ControlObjects
         public void AccessInit(PropertyAccess value)
         {
             // Access can be set only once; later calls are ignored while it is anything other than
-            // Undefine.
-            if (this.access == PropertyAccess.Undefine)
+            // NotSet.
+            if (this.access == PropertyAccess.NotSet)
                 this.access = value;
         }
 

@@ -71,8 +71,8 @@ namespace norvavia.CSharp.Controls.Controls
         /// <param name="value"></param>
         public void AccessInit(PropertyAccess value)
         {
-            // Access can be set once. Later calls are ignored after it leaves NONE.
-            if (access == PropertyAccess.NONE)
+            // Access can be set once. Later calls are ignored after it leaves NotSet.
+            if (access == PropertyAccess.NotSet)
                 access = value;
         }
         public void Dispose()

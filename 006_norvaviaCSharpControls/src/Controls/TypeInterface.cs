@@ -57,8 +57,8 @@ namespace norvavia.CSharp.Controls.Controls
 
         public void AccessInit(PropertyAccess value)
         {
-            // Access can be set once; later calls are ignored while it is not Undefined.
-            if (access == PropertyAccess.Undefined)
+            // Access can be set once; later calls are ignored while it is not NotSet.
+            if (access == PropertyAccess.NotSet)
             {
                 access = value;
             }

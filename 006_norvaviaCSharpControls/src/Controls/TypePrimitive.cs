@@ -96,11 +96,11 @@ namespace norvavia.CSharp.Controls.Controls
         PropertyAccess access;
         public PropertyAccess Access { get { return access; } }
         /// <summary>
-        /// Access can be set once; later calls are ignored while it is no longer None.
+        /// Access can be set once; later calls are ignored while it is no longer NotSet.
         /// </summary>
         public void AccessInit(PropertyAccess value)
         {
-            if(access == PropertyAccess.None)
+            if(access == PropertyAccess.NotSet)
                 access = value;
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using norvavia.LIB.Serial;
 using System.Threading;
 
 namespace norvavia.LIB.Class

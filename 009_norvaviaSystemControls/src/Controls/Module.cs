@@ -145,11 +145,11 @@ namespace norvavia.System.Controls.Controls
         }
 
         /// <summary>
-        /// Access can be set only once, while it is still NONE. Later calls leave it unchanged.
+        /// Access can be set only once, while it is still NotSet. Later calls leave it unchanged.
         /// </summary>
         public void AccessInit(PropertyAccess value)
         {
-            if (access == PropertyAccess.NONE)
+            if (access == PropertyAccess.NotSet)
                 access = value;
         }
 

@@ -28,7 +28,7 @@ namespace norvavia.System.Controls.Design
 			obj.TrySetMember("CopyObjectId", copyObj.TryGetMember("Id"));
 			obj.TrySetMember("CopyObject", copyObj);
 
-			IObjectElement copyObjectElement = copyObj.TryGetAttributeElement("View");
+			IProperty copyObjectElement = copyObj.TryGetAttributeElement("View");
 			// Colon is expected to give a new FrameworkElement, so the copy gets its own view
 			// bound to the source object.
 			FrameworkElement view = copyObjectElement.Colon() as FrameworkElement;
@@ -77,7 +77,7 @@ namespace norvavia.System.Controls.Design
 			// load.
 			if(copyObj!=null)
 			{
-				IObjectElement copyObjectElement = copyObj.TryGetAttributeElement("View");
+				IProperty copyObjectElement = copyObj.TryGetAttributeElement("View");
 				FrameworkElement view = copyObjectElement.Colon() as FrameworkElement;
 				view.DataContext = copyObj;
 				obj.TrySetMember("CopyObjectView", view);

@@ -32,7 +32,7 @@ namespace norvavia.System.Controls.Design
                 obj.TrySetMember("CopyObject",copyObject);
             }
             else
-             Class.Log.Error("Can't find property control '" + node.Attributes["Name"].Value + "' Id:" + node.Attributes["ListenerId"].Value);
+             norvavia.LIB.Class.Log.Error("Can't find property control '" + node.Attributes["Name"].Value + "' Id:" + node.Attributes["ListenerId"].Value);
         }
         public static void GetXmlNode(IGeneralObject obj, XmlDocument doc, out XmlNode elementNode, IGeneralObject editor)
         {
