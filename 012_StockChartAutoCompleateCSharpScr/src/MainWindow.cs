@@ -37,7 +37,7 @@ namespace StockChartAutoCompleate.CSharp.Script
                 if (textLine == null)
                     break;
                 // Expects at least seven comma-separated fields in the order date, open, high,
-                // low, close, adjusted close, volume; a short row throws.
+                // low, close, volume, adjusted close; a short row throws.
                 String[] words = textLine.Split(new Char[] { ',' });
                 // Each row is inserted at the front, so the service's newest-first order ends up
                 // oldest-first in every array.
@@ -46,8 +46,8 @@ namespace StockChartAutoCompleate.CSharp.Script
                 high_List.Insert(0, Convert.ToDouble(words[2]));
                 low_List.Insert(0, Convert.ToDouble(words[3]));
                 last_List.Insert(0, Convert.ToDouble(words[4]));
-                adjClose_List.Insert(0, Convert.ToDouble(words[5]));
-                volume_List.Insert(0, Convert.ToDouble(words[6]));
+                adjClose_List.Insert(0, Convert.ToDouble(words[6]));
+                volume_List.Insert(0, Convert.ToDouble(words[5]));
 
             }
 
