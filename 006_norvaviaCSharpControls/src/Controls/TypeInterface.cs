@@ -190,9 +190,9 @@ namespace norvavia.CSharp.Controls.Controls
                     if (eventHandler.ContainsKey(eventInfo.Name))
                     {
                         Type evenType = eventInfo.EventHandlerType;
-                        // The delegate is created without a target here, while the one added in
-                        // SetupClassObjectEvent is bound to the TypeInterface.
-                        eventInfo.RemoveEventHandler(classObject, eventHandler[eventInfo.Name].CreateDelegate(evenType));
+                        // Bound to this TypeInterface like the delegate SetupClassObjectEvent added,
+                        // so the remove accessor finds it.
+                        eventInfo.RemoveEventHandler(classObject.Value, eventHandler[eventInfo.Name].CreateDelegate(evenType, this));
                     }
                 }
                 eventHandler.Clear();
@@ -312,7 +312,7 @@ namespace norvavia.CSharp.Controls.Controls
 
                 // connected event to our trigger...
                 Delegate dEmitted = dm.CreateDelegate(d, thisObj);
-                addHandler.Invoke(thisObj.classObject, new object[] { dEmitted });
+                addHandler.Invoke(thisObj.classObject.Value, new object[] { dEmitted });
             }
         }
 
@@ -348,8 +348,8 @@ namespace norvavia.CSharp.Controls.Controls
             {
                 // Only writes when the incoming value differs by reference from the current
                 // property value.
-                if (e.Value != classObject.ElementType.GetProperty(connection.Name).GetValue(classObject))
-                    classObject.ElementType.GetProperty(connection.Name).SetValue(classObject, connection.Value);
+                if (e.Value != classObject.ElementType.GetProperty(connection.Name).GetValue(classObject.Value))
+                    classObject.ElementType.GetProperty(connection.Name).SetValue(classObject.Value, connection.Value);
             }
         }
 
@@ -365,7 +365,7 @@ namespace norvavia.CSharp.Controls.Controls
             IVariable connectionTrigger = sender as IVariable;
             // Reading happens on demand: a pulse on the trigger connector pushes the current
             // property value into its paired value connector.
-            properityTriggersValue[connectionTrigger].Value = classObject.ElementType.GetProperty(connectionTrigger.Name).GetValue(classObject);
+            properityTriggersValue[connectionTrigger].Value = classObject.ElementType.GetProperty(connectionTrigger.Name).GetValue(classObject.Value);
         }
 
         public IVariable GetField(Guid id)

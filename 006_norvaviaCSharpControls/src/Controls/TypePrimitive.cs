@@ -302,7 +302,7 @@ namespace norvavia.CSharp.Controls.Controls
                     if (eventHandler.ContainsKey(member.Name))
                     {
                         Type t = member.EventHandlerType;
-                        member.RemoveEventHandler(classObject, eventHandler[member.Name].CreateDelegate(t));
+                        member.RemoveEventHandler(classObject.Value, eventHandler[member.Name].CreateDelegate(t, this));
 
                     }
                 }
@@ -466,7 +466,7 @@ namespace norvavia.CSharp.Controls.Controls
                 // parameter and the new delegate that wraps the 
                 // dynamic method as the second parameter.
                 object[] addHandlerArgs = { d };
-                addHandler.Invoke(thisObj.classObject, addHandlerArgs);
+                addHandler.Invoke(thisObj.classObject.Value, addHandlerArgs);
             }
             #endregion
 
@@ -492,8 +492,8 @@ namespace norvavia.CSharp.Controls.Controls
                 return;
             IVariable prop = sender as IVariable;
             PropertyInfo prInfo = classObject.ElementType.GetProperty(prop.Name);
-            if (prInfo.CanWrite &&  e.Value != classObject.ElementType.GetProperty(prop.Name).GetValue(classObject))
-                classObject.ElementType.GetProperty(prop.Name).SetValue(classObject, prop.Value);
+            if (prInfo.CanWrite &&  e.Value != classObject.ElementType.GetProperty(prop.Name).GetValue(classObject.Value))
+                classObject.ElementType.GetProperty(prop.Name).SetValue(classObject.Value, prop.Value);
 
         }
 
@@ -505,7 +505,7 @@ namespace norvavia.CSharp.Controls.Controls
             if (classObject == null)
                 return;
             IVariable prop = sender as IVariable;
-            properityTriggersValue[prop].Value = classObject.ElementType.GetProperty(prop.Name).GetValue(classObject);
+            properityTriggersValue[prop].Value = classObject.ElementType.GetProperty(prop.Name).GetValue(classObject.Value);
         }
 
         /// <summary>
