@@ -47,7 +47,7 @@ namespace norvavia.CSharp.Controls.Design
         /// </summary>
         public static void GetXmlNode(IGeneralObject obj, XmlDocument doc, out XmlNode elementNode, IGeneralObject editor)
         {
-            var node = doc.CreateElement("ObjectElemen");            
+            var node = doc.CreateElement("ObjectElement");            
             node.SetAttribute("Id", obj.TryGetMember("Id").ToString());
             node.SetAttribute("Name", obj.TryGetMember("Name") as string);
             node.SetAttribute("ControlType", obj.TryGetMember("ControlType").ToString());
