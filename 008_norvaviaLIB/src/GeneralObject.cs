@@ -103,20 +103,24 @@ namespace norvavia.LIB {
 		/// Sets a member without notifying anyone.
 		/// </summary>
 		public void InitMember(string name, object value) {
-			IProperty property;
-			if (!members.TryGetValue(name, out property))
-				members[name] = property = new ObjectProperty();
-			property.InitValue(value);
+			Member(name).InitValue(value);
 		}
 
 		public void TrySetMember(string name, object value, object valueOrigin = null) {
-			IProperty property;
-			if (!members.TryGetValue(name, out property))
-				members[name] = property = new ObjectProperty();
-			property.SetValue(value, valueOrigin);
+			Member(name).SetValue(value, valueOrigin);
 			PropertyChangedEventHandler handler = PropertyChanged;
 			if (handler != null)
 				handler(this, new PropertyChangedEventArgs(name));
+		}
+
+		/// <summary>
+		/// The member of that name; a new ObjectProperty the first time.
+		/// </summary>
+		private IProperty Member(string name) {
+			IProperty property;
+			if (!members.TryGetValue(name, out property))
+				members[name] = property = new ObjectProperty();
+			return property;
 		}
 
 		/// <summary>
@@ -135,10 +139,6 @@ namespace norvavia.LIB {
 		public override bool TrySetMember(SetMemberBinder binder, object value) {
 			TrySetMember(binder.Name, value);
 			return true;
-		}
-
-		public override IEnumerable<string> GetDynamicMemberNames() {
-			return GetAttributeNames();
 		}
 
 		public IObjectElement TryGetElement(Guid id) {

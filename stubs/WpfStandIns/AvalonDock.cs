@@ -33,11 +33,9 @@ namespace Xceed.Wpf.AvalonDock.Layout
         public double FloatingLeft { get; set; }
         public double FloatingWidth { get; set; }
         public double FloatingHeight { get; set; }
-        public bool IsFloating { get; private set; }
 
         public void Float()
         {
-            IsFloating = true;
         }
     }
 }

@@ -113,11 +113,8 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
     /// </summary>
     public class CompletionWindow : Window
     {
-        private TextArea textArea;
-
         public CompletionWindow(TextArea textArea)
         {
-            this.textArea = textArea;
             CompletionList = new CompletionList();
             Content = CompletionList;
             CompletionList.InsertionRequested += (sender, e) =>

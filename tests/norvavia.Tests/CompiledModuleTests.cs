@@ -71,9 +71,8 @@ namespace norvavia.Tests
             XmlDocument schema = MainSchema(typeof(MarketDataYahoo.DataServer).Assembly, "MarketDataYahoo.modcs");
             XmlAttribute listenerType = (XmlAttribute)schema.SelectSingleNode("//ObjectElement[contains(@ControlType, '.Listener,')]/@ControlType");
             listenerType.Value = typeof(ListenerConnectors).AssemblyQualifiedName;
-            ListenerConnectors listener = null;
             GeneralObject main = new GeneralObject(schema, "");
-            listener = (ListenerConnectors)main.TryGetElement(new Guid(listenerType.OwnerElement.GetAttribute("Id")));
+            ListenerConnectors listener = (ListenerConnectors)main.TryGetElement(new Guid(listenerType.OwnerElement.GetAttribute("Id")));
 
             listener.Message.Value = new object[] { "MSFT", new DateTime(2015, 1, 5), new DateTime(2015, 1, 7) };
 

@@ -356,7 +356,7 @@ namespace norvavia.Tests
             node = Save(obj, editor);
             Assert.Equal(DayOfWeek.Monday, Run(node).TryGetMember("DayOfWeek1"));
             loaded = Reload(handler, obj, node, editor, "Id", "Name", "ControlType", "Access", "TypeName", "Type", "SelectedIndex");
-            Assert.Equal(List<KeyValuePair<string, long>>(obj), List<KeyValuePair<string, long>>(loaded));
+            Assert.Equal(EnumNameValue(obj), EnumNameValue(loaded));
             Finds(loaded, loaded, Member(loaded, "Trigger"), Member(loaded, "TriggerData"));
 
             foreach (string[] type in new[] { new[] { "TypeClass", typeof(Gauge).AssemblyQualifiedName }, new[] { "TypeInterface", typeof(IGauge).AssemblyQualifiedName } })
@@ -381,9 +381,9 @@ namespace norvavia.Tests
             }
         }
 
-        private static List<T> List<T>(IGeneralObject obj)
+        private static List<KeyValuePair<string, long>> EnumNameValue(IGeneralObject obj)
         {
-            return ((IEnumerable<T>)obj.TryGetMember("EnumNameValue")).ToList();
+            return ((IEnumerable<KeyValuePair<string, long>>)obj.TryGetMember("EnumNameValue")).ToList();
         }
     }
 }

@@ -44,7 +44,7 @@ namespace norvavia.LIB.Class {
 		/// <summary>
 		/// Entry names match case-insensitively, with '\' and '/' taken alike.
 		/// </summary>
-		public static string ZipReadTextFile(string packagePath, string entryName) {
+		private static string ZipReadTextFile(string packagePath, string entryName) {
 			string name = entryName.Replace('\\', '/');
 			using (ZipArchive archive = new ZipArchive(File.OpenRead(packagePath), ZipArchiveMode.Read)) {
 				ZipArchiveEntry entry = archive.Entries.FirstOrDefault(x => string.Equals(x.FullName.Replace('\\', '/'), name, StringComparison.OrdinalIgnoreCase));
