@@ -12,8 +12,9 @@ namespace norvavia.CSharp.Script.Controls.CSharpEditor
     {
         /// <summary>
         /// Completion names at offset, the position just after the typed character, in code compiled
-        /// against the reference files: after a dot the members of the type or namespace before it,
-        /// otherwise every name in scope there. Distinct and sorted; empty where nothing applies.
+        /// against the reference files: after a dot the members of the namespace or type before it,
+        /// or the instance members and extension methods of the value before it, otherwise every
+        /// name in scope there. Distinct and sorted; empty where nothing applies.
         /// </summary>
         public static List<string> Prompt(string code, int offset, string[] references)
         {
@@ -45,7 +46,7 @@ namespace norvavia.CSharp.Script.Controls.CSharpEditor
                     ITypeSymbol type = model.GetTypeInfo(left).Type;
                     if (type == null || type.TypeKind == TypeKind.Error)
                         return new List<string>();
-                    symbols = model.LookupSymbols(position, type, includeReducedExtensionMethods: true);
+                    symbols = model.LookupSymbols(position, type, includeReducedExtensionMethods: true).Where(x => !x.IsStatic && x.Kind != SymbolKind.NamedType);
                 }
             }
             else

@@ -29,7 +29,9 @@ namespace norvavia.Tests
             Assert.Contains("total", names);
             Assert.Contains("Console", names);
 
-            Assert.Contains("Length", PromptAfter("\"text\".", "\n}"));
+            List<string> instance = PromptAfter("\"text\".", "\n}");
+            Assert.Contains("Length", instance);
+            Assert.DoesNotContain("Format", instance);
             Assert.Contains("Collections", PromptAfter("System.", "\n}"));
             Assert.Empty(PromptAfter("undefinedThing.", "\n}"));
         }

@@ -109,10 +109,10 @@ namespace norvavia.Tests
             Assert.Equal(4, Field(obj, text, length).Value);
         }
 
-        private static string TypeElement(string controlType, Guid id, string type, Guid levelTrigger, Guid level, Guid changed, string initType)
+        private static string TypeElement(string controlType, Guid id, string type, Guid trigger, Guid levelTrigger, Guid level, Guid changed, string initType)
         {
             return Schema.Element(id, "Gauge", controlType,
-                "Type='" + type + "' InitType='" + initType + "' Dispose='False' TrigerId='" + Guid.NewGuid() + "' TrigerDataId='" + Guid.NewGuid() + "'>" +
+                "Type='" + type + "' InitType='" + initType + "' Dispose='False' TrigerId='" + trigger + "' TrigerDataId='" + Guid.NewGuid() + "'>" +
                 "<Properity Name='Level' TriggerId='" + levelTrigger + "' Id='" + level + "' /><Event Name='LevelChanged' Id='" + changed + "' />", "Property='Attribute'");
         }
 
@@ -123,8 +123,8 @@ namespace norvavia.Tests
                 new[] { "norvavia.CSharp.Controls.Controls.TypeClass, norvavia.CSharp.Controls", typeof(Gauge).AssemblyQualifiedName, "Empty" },
                 new[] { "norvavia.CSharp.Controls.Controls.TypeInterface, norvavia.CSharp.Controls", typeof(IGauge).AssemblyQualifiedName, "NULL" } })
             {
-                Guid id = Guid.NewGuid(), levelTrigger = Guid.NewGuid(), level = Guid.NewGuid(), changed = Guid.NewGuid();
-                GeneralObject obj = Schema.Build(TypeElement(element[0], id, element[1], levelTrigger, level, changed, element[2]));
+                Guid id = Guid.NewGuid(), trigger = Guid.NewGuid(), levelTrigger = Guid.NewGuid(), level = Guid.NewGuid(), changed = Guid.NewGuid();
+                GeneralObject obj = Schema.Build(TypeElement(element[0], id, element[1], trigger, levelTrigger, level, changed, element[2]));
                 List<object> events = Updates(Field(obj, id, changed));
                 Gauge first = new Gauge { Level = 3 }, second = new Gauge { Level = 9 };
 
@@ -135,6 +135,8 @@ namespace norvavia.Tests
                 Field(obj, id, levelTrigger).Value = true;
                 Assert.Equal(8, Field(obj, id, level).Value);
 
+                Field(obj, id, trigger).Value = true;
+                Field(obj, id, trigger).Value = true;
                 first.Raise();
                 Assert.Same(first, ((object[])Assert.Single(events))[0]);
                 obj.TrySetMember("Gauge", second);
@@ -142,6 +144,8 @@ namespace norvavia.Tests
                 second.Raise();
                 Assert.Equal(2, events.Count);
                 Assert.Same(second, ((object[])events[1])[0]);
+                obj.TrySetMember("Gauge", null);
+                Assert.Null(Field(obj, id, id).Value);
             }
         }
 

@@ -363,11 +363,11 @@ namespace norvavia.CSharp.Controls.Controls
         {
             if (thisObj.classObject.Value == null)
                 return;
+            // A trigger re-sends the same object without a before-update, so the handlers still
+            // attached to it are removed here before the dictionary is replaced.
+            thisObj.ClearClassObjectEvent();
 
-
-            // Handlers are rebuilt from the XML list each time the wrapped object changes. The
-            // dictionary is replaced, so ClearClassObjectEvent must run first, before the old
-            // entries are lost.
+            // Handlers are rebuilt from the XML list each time the wrapped object changes.
             XmlNodeList eventLists = thisObj.controlInit.SelectNodes("Event");
             // get all interface from event patch
             if (eventLists == null || eventLists.Count == 0)

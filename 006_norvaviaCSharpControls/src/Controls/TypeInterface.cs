@@ -242,7 +242,10 @@ namespace norvavia.CSharp.Controls.Controls
         }
         static void SetupClassObjectEvent(TypeInterface thisObj)
         {
-            if (thisObj.classObject == null) return;
+            if (thisObj.classObject.Value == null) return;
+            // A trigger re-sends the same object without a before-update, so the handlers still
+            // attached to it are removed here before the dictionary is replaced.
+            thisObj.ClearClassObjectEvent();
             XmlNodeList eventNodeList = thisObj.controlInit.SelectNodes("Event");
             if (eventNodeList == null || eventNodeList.Count == 0)
             {

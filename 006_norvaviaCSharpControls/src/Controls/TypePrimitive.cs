@@ -367,8 +367,11 @@ namespace norvavia.CSharp.Controls.Controls
         /// </summary>
         static void SetupClassObjectEvent(TypePrimitive thisObj)
         {
-            if (thisObj.classObject == null)
+            if (thisObj.classObject.Value == null)
                 return;
+            // A trigger re-sends the same object without a before-update, so the handlers still
+            // attached to it are removed here before the dictionary is replaced.
+            thisObj.ClearClassObjectEvent();
 
             #region Test class object have event code 
 
