@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -17,8 +18,8 @@ namespace ChartControl
     public partial class Chart : UserControl
     {
         /// <summary>
-        /// Registers the DataSeries property. The default collection is created once in the
-        /// metadata, so every Chart that never assigns DataSeries shares that same instance.
+        /// Registers the DataSeries property. The default collection in the metadata is shared, so
+        /// each Chart sets a collection of its own in its constructor.
         /// </summary>
         public static readonly DependencyProperty DataSeriesPreperty =
             DependencyProperty.Register("DataSeries",
@@ -51,7 +52,7 @@ namespace ChartControl
                 ObservableCollection<DataSeries> oldvalue = (ObservableCollection<DataSeries>)e.OldValue;
                 // Unhook first, so that changes to a collection this chart no longer owns stop
                 // reaching the handler.
-                oldvalue.CollectionChanged -= DataSeries_CollectionChanged;
+                oldvalue.CollectionChanged -= chart.DataSeries_CollectionChanged;
                 foreach (DataSeries dataseries in oldvalue)
                 {
                     chart.WinformChart.Series.Remove(dataseries.WinformSeries);
@@ -64,7 +65,7 @@ namespace ChartControl
                 // Setting the property to the value it already holds raises no further change, so
                 // this does not recurse.
                 chart.DataSeries = newvalue;
-                newvalue.CollectionChanged += DataSeries_CollectionChanged;
+                newvalue.CollectionChanged += chart.DataSeries_CollectionChanged;
                 foreach (DataSeries dataseries in newvalue)
                 {
                     chart.WinformChart.Series.Add(dataseries.WinformSeries);
@@ -74,24 +75,21 @@ namespace ChartControl
         }
 
         /// <summary>
-        /// The sender of CollectionChanged is the collection itself, not a Chart, so the cast
-        /// yields null and the handler returns before touching anything.
+        /// The sender of CollectionChanged is the collection itself, so each Chart hooks its own
+        /// handler, and the series added to or removed from the collection follow it.
         /// </summary>
-        private static void DataSeries_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void DataSeries_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            Chart chart = sender as Chart;
-            if (chart == null) return;
-            ObservableCollection<DataSeries> added = (ObservableCollection<DataSeries>)e.NewItems;
+            Chart chart = this;
+            IList added = e.NewItems ?? new DataSeries[0];
             foreach (DataSeries dataseries in added)
             {
-                chart.DataSeries.Add(dataseries);
                 chart.WinformChart.Series.Add(dataseries.WinformSeries);
                 chart.listView1.Items.Add(dataseries);
             }
-            ObservableCollection<DataSeries> removed = (ObservableCollection<DataSeries>)e.OldItems;
+            IList removed = e.OldItems ?? new DataSeries[0];
             foreach (DataSeries dataseries in removed)
             {
-                chart.DataSeries.Remove(dataseries);
                 chart.WinformChart.Series.Remove(dataseries.WinformSeries);
                 chart.listView1.Items.Remove(dataseries);
             }
@@ -107,8 +105,8 @@ namespace ChartControl
 
 
         /// <summary>
-        /// Registers the ChartAreas property. As with DataSeries, the default collection is one
-        /// instance shared by every Chart that leaves the property unset.
+        /// Registers the ChartAreas property. As with DataSeries, the default collection is shared,
+        /// so each Chart sets a collection of its own in its constructor.
         /// </summary>
         public static readonly DependencyProperty ChartAreasPreperty =
             DependencyProperty.Register("ChartAreas",
@@ -139,7 +137,7 @@ namespace ChartControl
             if (e.OldValue != null)
             {
                 ObservableCollection<ChartAreas> oldvalue = (ObservableCollection<ChartAreas>)e.OldValue;
-                oldvalue.CollectionChanged -= ChartArea_CollectionChanged;
+                oldvalue.CollectionChanged -= chart.ChartArea_CollectionChanged;
                 foreach (ChartAreas chartArea in oldvalue)
                 {
                     chart.WinformChart.ChartAreas.Remove(chartArea.WinformChartArea);
@@ -150,7 +148,7 @@ namespace ChartControl
             {
                 ObservableCollection<ChartAreas> newvalue = (ObservableCollection<ChartAreas>)e.NewValue;
                 chart.ChartAreas = newvalue;
-                newvalue.CollectionChanged += ChartArea_CollectionChanged;
+                newvalue.CollectionChanged += chart.ChartArea_CollectionChanged;
                 foreach (ChartAreas chartArea in newvalue)
                 {
                     chart.WinformChart.ChartAreas.Add(chartArea.WinformChartArea);
@@ -159,24 +157,20 @@ namespace ChartControl
             }
         }
         /// <summary>
-        /// As with series, the sender here is the collection, so the cast to Chart fails and the
-        /// handler returns at once.
+        /// As with series, the sender here is the collection, so each Chart hooks its own handler.
         /// </summary>
-        private static void ChartArea_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void ChartArea_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            Chart chart = sender as Chart;
-            if (chart == null) return;
-            ObservableCollection<ChartAreas> added = (ObservableCollection<ChartAreas>)e.NewItems;
+            Chart chart = this;
+            IList added = e.NewItems ?? new ChartAreas[0];
             foreach (ChartAreas chartArea in added)
             {
-                chart.ChartAreas.Add(chartArea);
                 chart.WinformChart.ChartAreas.Add(chartArea.WinformChartArea);
                 chart.listView1.Items.Add(chartArea);
             }
-            ObservableCollection<ChartAreas> removed = (ObservableCollection<ChartAreas>)e.OldItems;
+            IList removed = e.OldItems ?? new ChartAreas[0];
             foreach (ChartAreas chartArea in removed)
             {
-                chart.ChartAreas.Remove(chartArea);
                 chart.WinformChart.ChartAreas.Remove(chartArea.WinformChartArea);
                 chart.listView1.Items.Remove(chartArea);
             }
@@ -200,12 +194,13 @@ namespace ChartControl
         public Chart()
         {
             InitializeComponent();
+            DataSeries = new ObservableCollection<DataSeries>();
+            ChartAreas = new ObservableCollection<ChartAreas>();
         }
 
         /// <summary>
-        /// Adds items that were declared in markup and never went through a property change. A
-        /// failure on one item, for example a name that is already present, is swallowed so the
-        /// rest still load.
+        /// Adds items that never went through a collection change. A failure on one item, for
+        /// example a name that is already present, is swallowed so the rest still load.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
@@ -213,10 +208,10 @@ namespace ChartControl
             {
                 try
                 {
-                    // The list view entry is added before the hosted series, so if the hosted add
-                    // throws, the list view still holds the item.
-                    listView1.Items.Add(series);
+                    // The hosted series is added first, so if the hosted add throws for a name that
+                    // is already present, the list view gets no second entry.
                     WinformChart.Series.Add(series.WinformSeries);
+                    listView1.Items.Add(series);
                 }
                 catch (Exception)
                 {
@@ -228,8 +223,8 @@ namespace ChartControl
             {
                 try
                 {
-                    listView1.Items.Add(chartArea);
                     WinformChart.ChartAreas.Add(chartArea.WinformChartArea);
+                    listView1.Items.Add(chartArea);
                 }
                 catch (Exception)
                 {

@@ -56,12 +56,12 @@ namespace ChartControl
             for (int i = 0; i < c.Length; ++i)
             {
                 // AddXY stores high as Y value 0. The remaining slots are then filled in the order
-                // high, low, close, open. Example: 3 closes give 3 points, with high[2], low[2],
-                // c[2] and open[2] on the last point.
+                // a stock point takes: high, low, open, close. Example: 3 closes give 3 points,
+                // with high[2], low[2], open[2] and c[2] on the last point.
                 WinformSeries.Points.AddXY(date[i], high[i]);
                 WinformSeries.Points[i].YValues[1] = low[i];
-                WinformSeries.Points[i].YValues[2] = c[i];
-                WinformSeries.Points[i].YValues[3] = open[i];
+                WinformSeries.Points[i].YValues[2] = open[i];
+                WinformSeries.Points[i].YValues[3] = c[i];
             }
         }
     }
@@ -73,8 +73,8 @@ namespace ChartControl
     {
         /// <summary>
         /// Counts non-null assignments. The first one only sets this flag, and the second one
-        /// triggers a redraw and clears it again. Assigning the same array twice in a row counts as
-        /// two.
+        /// triggers a redraw and clears it again, once the other property holds a value too.
+        /// Assigning the same array twice in a row counts as two.
         /// </summary>
         bool update = false;
         public static readonly DependencyProperty DatePreperty =
@@ -93,7 +93,7 @@ namespace ChartControl
             if (stockSeries == null) return;
             if (e.NewValue != null)
             {
-                if (stockSeries.update)
+                if (stockSeries.update && stockSeries.Y != null)
                     stockSeries.UpdateSeries();
                 else
                     stockSeries.update = true;
@@ -117,7 +117,7 @@ namespace ChartControl
             if (stockSeries == null) return;
             if (e.NewValue != null)
             {
-                if (stockSeries.update)
+                if (stockSeries.update && stockSeries.Date != null)
                     stockSeries.UpdateSeries();
                 else
                     stockSeries.update = true;

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace MarketData
 {
@@ -17,8 +18,9 @@ namespace MarketData
             "http://ichart.finance.yahoo.com/table.csv?g=d&f=" +
             endTime.Year + "&e=" + endTime.Day + "&c=" + startTime.Year + "&b=" +
             startTime.Day + "&a=" + (startTime.Month - 1) + "&d=" + (endTime.Month - 1) + "&s=" + symbol;
-            WebClient webClient = new WebClient();
-            String result = webClient.DownloadString(new Uri(url));
+            String result;
+            using (WebClient webClient = new WebClient())
+                result = webClient.DownloadString(new Uri(url));
             String line;
 
             List<Double> dotOpen = new List<Double>();
@@ -43,14 +45,14 @@ namespace MarketData
                 string[] theData = line.Split(',');
                 // Each row is inserted at index 0, so the service's row order is reversed; the
                 // returned arrays are oldest first only because the rows arrive newest first.
-                dotDate.Insert(0, DateTime.Parse(theData[0]));
-                // Parsing uses the current culture, so a comma-decimal locale misreads the values.
-                dotOpen.Insert(0, Convert.ToDouble(theData[1]));
-                dotHigh.Insert(0, Convert.ToDouble(theData[2]));
-                dotLow.Insert(0, Convert.ToDouble(theData[3]));
-                dotLast.Insert(0, Convert.ToDouble(theData[4]));
-                dotVolume.Insert(0, Convert.ToDouble(theData[5]));
-                dotAdjClose.Insert(0, Convert.ToDouble(theData[6]));
+                dotDate.Insert(0, DateTime.Parse(theData[0], CultureInfo.InvariantCulture));
+                // Parsing uses the invariant culture, as the service writes dots for decimals.
+                dotOpen.Insert(0, Convert.ToDouble(theData[1], CultureInfo.InvariantCulture));
+                dotHigh.Insert(0, Convert.ToDouble(theData[2], CultureInfo.InvariantCulture));
+                dotLow.Insert(0, Convert.ToDouble(theData[3], CultureInfo.InvariantCulture));
+                dotLast.Insert(0, Convert.ToDouble(theData[4], CultureInfo.InvariantCulture));
+                dotVolume.Insert(0, Convert.ToDouble(theData[5], CultureInfo.InvariantCulture));
+                dotAdjClose.Insert(0, Convert.ToDouble(theData[6], CultureInfo.InvariantCulture));
             }
             open = dotOpen.ToArray();
             high = dotHigh.ToArray();

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows;
@@ -22,8 +23,9 @@ namespace StockChartAutoCompleate.CSharp.Script
             // values as they are.
             String filePath = String.Format("http://ichart.finance.yahoo.com/table.csv?g=d&f={0}&e={1}&c={2}&b={3}&a={4}&d={5}&s={6}", endTime.Year, endTime.Day, startTime.Year, startTime.Day, ((int)startTime.Month) - 1, ((int)endTime.Month) - 1, symbol);
 
-            WebClient wc = new WebClient();
-            String stockSymbolsText = wc.DownloadString(new Uri(filePath));
+            String stockSymbolsText;
+            using (WebClient wc = new WebClient())
+                stockSymbolsText = wc.DownloadString(new Uri(filePath));
             List<Double> open_List = new List<Double>(), high_List = new List<Double>(), low_List = new List<Double>(), last_List = new List<Double>(), adjClose_List = new List<Double>(), volume_List = new List<Double>();
             List<DateTime> dates_List = new List<DateTime>();
 
@@ -41,13 +43,13 @@ namespace StockChartAutoCompleate.CSharp.Script
                 String[] words = textLine.Split(new Char[] { ',' });
                 // Each row is inserted at the front, so the service's newest-first order ends up
                 // oldest-first in every array.
-                dates_List.Insert(0, DateTime.Parse(words[0]));
-                open_List.Insert(0, Convert.ToDouble(words[1]));
-                high_List.Insert(0, Convert.ToDouble(words[2]));
-                low_List.Insert(0, Convert.ToDouble(words[3]));
-                last_List.Insert(0, Convert.ToDouble(words[4]));
-                adjClose_List.Insert(0, Convert.ToDouble(words[6]));
-                volume_List.Insert(0, Convert.ToDouble(words[5]));
+                dates_List.Insert(0, DateTime.Parse(words[0], CultureInfo.InvariantCulture));
+                open_List.Insert(0, Convert.ToDouble(words[1], CultureInfo.InvariantCulture));
+                high_List.Insert(0, Convert.ToDouble(words[2], CultureInfo.InvariantCulture));
+                low_List.Insert(0, Convert.ToDouble(words[3], CultureInfo.InvariantCulture));
+                last_List.Insert(0, Convert.ToDouble(words[4], CultureInfo.InvariantCulture));
+                adjClose_List.Insert(0, Convert.ToDouble(words[6], CultureInfo.InvariantCulture));
+                volume_List.Insert(0, Convert.ToDouble(words[5], CultureInfo.InvariantCulture));
 
             }
 

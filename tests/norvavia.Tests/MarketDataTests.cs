@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using MarketData;
 using StockChartAutoCompleate.CSharp.Script;
 using StockChartAutoCompleate.CSharp.Script.Schema;
@@ -19,22 +21,32 @@ namespace norvavia.Tests
         [Fact]
         public void BothDownloadsGiveTheQuotesOfEachSymbolOldestFirst()
         {
-            foreach (Download download in new Download[] { YahooMarketData.YahooDailyMarketData, MainWindow.YahooDailyMarketData })
+            // A comma-decimal culture does not change how the service's rows are read.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
             {
-                double[] open, high, low, last, adjClose, volume;
-                DateTime[] date;
-                download("MSFT", new DateTime(2015, 1, 5), new DateTime(2015, 1, 7), out open, out high, out low, out last, out adjClose, out volume, out date);
-                Assert.Equal(new[] { new DateTime(2015, 1, 5), new DateTime(2015, 1, 6), new DateTime(2015, 1, 7) }, date);
-                Assert.Equal(new[] { 46.47, 46.54, 45.68 }, open);
-                Assert.Equal(new[] { 46.71, 46.74, 46.06 }, high);
-                Assert.Equal(new[] { 46.44, 45.65, 45.48 }, low);
-                Assert.Equal(new[] { 46.54, 45.68, 45.54 }, last);
-                Assert.Equal(new[] { 52225127.0, 25577814.0, 34661259.0 }, volume);
-                Assert.Equal(new[] { 45.14, 44.31, 44.17 }, adjClose);
+                foreach (Download download in new Download[] { YahooMarketData.YahooDailyMarketData, MainWindow.YahooDailyMarketData })
+                {
+                    double[] open, high, low, last, adjClose, volume;
+                    DateTime[] date;
+                    download("MSFT", new DateTime(2015, 1, 5), new DateTime(2015, 1, 7), out open, out high, out low, out last, out adjClose, out volume, out date);
+                    Assert.Equal(new[] { new DateTime(2015, 1, 5), new DateTime(2015, 1, 6), new DateTime(2015, 1, 7) }, date);
+                    Assert.Equal(new[] { 46.47, 46.54, 45.68 }, open);
+                    Assert.Equal(new[] { 46.71, 46.74, 46.06 }, high);
+                    Assert.Equal(new[] { 46.44, 45.65, 45.48 }, low);
+                    Assert.Equal(new[] { 46.54, 45.68, 45.54 }, last);
+                    Assert.Equal(new[] { 52225127.0, 25577814.0, 34661259.0 }, volume);
+                    Assert.Equal(new[] { 45.14, 44.31, 44.17 }, adjClose);
 
-                download("ibm", new DateTime(2015, 2, 27), new DateTime(2015, 2, 27), out open, out high, out low, out last, out adjClose, out volume, out date);
-                Assert.Equal(new[] { new DateTime(2015, 2, 27) }, date);
-                Assert.Equal(150.77, last.Single());
+                    download("ibm", new DateTime(2015, 2, 27), new DateTime(2015, 2, 27), out open, out high, out low, out last, out adjClose, out volume, out date);
+                    Assert.Equal(new[] { new DateTime(2015, 2, 27) }, date);
+                    Assert.Equal(150.77, last.Single());
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 

@@ -18,7 +18,7 @@ namespace StockChartAutoCompleate.CSharp.Script.Schema
             string readLine;
             // The path is relative to the working directory, three levels up; the file is read
             // fresh on every call.
-            StreamReader reader = new StreamReader("..\\..\\..\\StockSymbols.txt");
+            using (StreamReader reader = new StreamReader("..\\..\\..\\StockSymbols.txt"))
             while ((readLine = reader.ReadLine()) != null)
             {
                 // Matching is case-sensitive against the upper-cased key, so the list must hold
