@@ -244,12 +244,12 @@ namespace norvavia.CSharp.Script.Controls.CSharpEditor
                 }
 
                 var variables = editorObj.TryGetMember("EditorVariables") as Dictionary<string, string>;
-                var scriptAssemblyName = Path.GetFileNameWithoutExtension(editorObj.TryGetMember("ProjectPath") as string);
+                var scriptAssemblyName = Path.GetFileNameWithoutExtension(editorObj.TryGetMember("ProjectPath") as string).Replace(' ', '_').Replace('.', '_');
                 var path = editorObj.TryGetMember("LocalPath") as string;
 
                 var scriptNamespace = Path.GetDirectoryName(path).Replace('\\', '.');
 
-                var scriptClass = Path.GetFileNameWithoutExtension(path);
+                var scriptClass = Path.GetFileNameWithoutExtension(path).Replace(' ', '_').Replace('.', '_');
 
                 var code = variables["Using"] 
                     + "\nnamespace " + scriptAssemblyName + "." + scriptNamespace
@@ -273,9 +273,10 @@ namespace norvavia.CSharp.Script.Controls.CSharpEditor
                     foreach (var s in output)
                         data.Add(new AvalonEditCompletionData(s));
 
-                    // The window starts one before the caret so the typed first letter lies inside
-                    // its range and is replaced by the chosen item.
-                    completion.StartOffset = offSet - 1;
+                    // After a letter the window starts one before the caret, so the typed first
+                    // letter lies inside its range and is replaced by the chosen item; after a dot
+                    // it starts at the caret, so the dot stays.
+                    completion.StartOffset = editor.Text[offSet - 1] == '.' ? offSet : offSet - 1;
 
                     if (char.IsLetterOrDigit(e.Text[0]))
                         completion.CompletionList.SelectItem(e.Text);
@@ -331,8 +332,8 @@ namespace norvavia.CSharp.Script.Controls.CSharpEditor
             DirectoryInfo referenceDirInfo = new DirectoryInfo(Path.Combine(projectPath + "\\References"));
 
             string projectName = Path.GetFileNameWithoutExtension(projectPath);
-            // Spaces and dots would break the generated namespace and class identifiers. Here,
-            // unlike OnTextEntered, the names are sanitized.
+            // Spaces and dots would break the generated namespace and class identifiers, so the
+            // names are sanitized, as in OnTextEntered.
             projectName = projectName.Replace(' ', '_');
 
             projectName = projectName.Replace('.', '_');
@@ -600,6 +601,10 @@ namespace norvavia.CSharp.Script.Controls.CSharpEditor
 
             var compilerparams = new System.CodeDom.Compiler.CompilerParameters();
 
+            // The output log is cleared once per build, after the Roslyn pass, so only this
+            // build's errors and the missing-reference messages below remain.
+            BroadcastService.BroadcastToAllListerner("Application.LogToOutput", new object[] { "Clear", "" });
+
             foreach (XmlNode node in dllNodes)
             {
                 string dllPath;
@@ -635,10 +640,6 @@ namespace norvavia.CSharp.Script.Controls.CSharpEditor
             var results = codeProvider.CompileAssemblyFromSource(compilerparams, new string[] { code });
 
             var memberDisplayInfo = scriptControl.TryGetMember("MemberDisplayInfo") as IGeneralObject;
-
-            // The output log is cleared once per build, after the Roslyn pass, so only this
-            // build's errors and the missing-reference messages below remain.
-            BroadcastService.BroadcastToAllListerner("Application.LogToOutput", new object[] { "Clear", "" });
 
             if (results.Errors.Count > 0)
             {
