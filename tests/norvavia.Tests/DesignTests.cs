@@ -25,6 +25,14 @@ namespace norvavia.Tests
         }
     }
 
+    public static class Baskets
+    {
+        public static void Refill<T>(ref List<T> items)
+        {
+            items = new List<T>();
+        }
+    }
+
     /// <summary>
     /// Calls the design handlers on design objects the way the designer does.
     /// </summary>
@@ -335,6 +343,17 @@ namespace norvavia.Tests
             GeneralObject loaded = Reload(handler, obj, node, editor, "Type", "OrgType");
             Assert.Equal("Int32", List(loaded, "ClassGeneric").Single().TryGetMember("TypeName"));
             Assert.Equal(parameters[1].TryGetMember("OrgType"), List(loaded, "Parameters").Last().TryGetMember("OrgType"));
+
+            // A by-ref parameter of a constructed generic type takes '&' after its argument list.
+            obj = Set(Design("norvavia.CSharp.Controls.Design.Projector" + CSharp), "CSharpTypeId", Guid.NewGuid(), "ProjectorGeneric", generics = new ObservableCollection<IGeneralObject>());
+            obj.ExecuteMethod("Init", Schema.Doc("<Control ControlType='" + Schema.Projector + "' />").DocumentElement, Schema.Doc("<Class Name='Baskets' Type='" + typeof(Baskets).AssemblyQualifiedName + "' Generic='False'>" +
+                "<Method Name='Refill' Generic='True'><ClassGeneric TypeName='T' /><Return TypeName='Void' Type='System.Void" + Schema.Mscorlib + "' />" +
+                "<Parameter Name='items' TypeName='List&lt;T&gt;' Type='System.Collections.Generic.List`1" + Schema.Mscorlib + "' GenericType='True' ByRef='True' Out='False'>" +
+                "<ClassGeneric TypeName='T' GenericParameter='True' /></Parameter></Method></Class>").DocumentElement.FirstChild, editor);
+            Set(generics.Single(), "Type", "System.Int32" + Schema.Mscorlib, "TypeName", "Int32");
+            Set(obj, "Property", "Control");
+            Save(obj, editor);
+            Assert.Equal(typeof(List<int>).MakeByRefType(), Type.GetType((string)List(obj, "Parameters").Single().TryGetMember("Type")));
         }
 
         [Fact]
@@ -357,6 +376,7 @@ namespace norvavia.Tests
             Assert.Equal(DayOfWeek.Monday, Run(node).TryGetMember("DayOfWeek1"));
             loaded = Reload(handler, obj, node, editor, "Id", "Name", "ControlType", "Access", "TypeName", "Type", "SelectedIndex");
             Assert.Equal(EnumNameValue(obj), EnumNameValue(loaded));
+            Assert.Equal(node.OuterXml, Save(loaded, editor).OuterXml);
             Finds(loaded, loaded, Member(loaded, "Trigger"), Member(loaded, "TriggerData"));
 
             foreach (string[] type in new[] { new[] { "TypeClass", typeof(Gauge).AssemblyQualifiedName }, new[] { "TypeInterface", typeof(IGauge).AssemblyQualifiedName } })

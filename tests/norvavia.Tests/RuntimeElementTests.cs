@@ -11,14 +11,14 @@ namespace norvavia.Tests
     public interface IGauge
     {
         int Level { get; set; }
-        event EventHandler LevelChanged;
+        event EventHandler<int> LevelChanged;
     }
 
     public class Gauge : IGauge
     {
         public int Level { get; set; }
-        public event EventHandler LevelChanged;
-        public void Raise() { if (LevelChanged != null) LevelChanged(this, EventArgs.Empty); }
+        public event EventHandler<int> LevelChanged;
+        public void Raise() { if (LevelChanged != null) LevelChanged(this, Level); }
     }
 
     public class RuntimeElementTests
@@ -117,11 +117,12 @@ namespace norvavia.Tests
         }
 
         [Fact]
-        public void TypeClassAndTypeInterfaceJoinPropertiesAndEventsOfTheirObject()
+        public void TypeElementsJoinPropertiesAndEventsOfTheirObject()
         {
             foreach (string[] element in new[] {
                 new[] { "norvavia.CSharp.Controls.Controls.TypeClass, norvavia.CSharp.Controls", typeof(Gauge).AssemblyQualifiedName, "Empty" },
-                new[] { "norvavia.CSharp.Controls.Controls.TypeInterface, norvavia.CSharp.Controls", typeof(IGauge).AssemblyQualifiedName, "NULL" } })
+                new[] { "norvavia.CSharp.Controls.Controls.TypeInterface, norvavia.CSharp.Controls", typeof(IGauge).AssemblyQualifiedName, "NULL" },
+                new[] { Schema.TypePrimitive, typeof(Gauge).AssemblyQualifiedName, "NULL" } })
             {
                 Guid id = Guid.NewGuid(), trigger = Guid.NewGuid(), levelTrigger = Guid.NewGuid(), level = Guid.NewGuid(), changed = Guid.NewGuid();
                 GeneralObject obj = Schema.Build(TypeElement(element[0], id, element[1], trigger, levelTrigger, level, changed, element[2]));
@@ -138,7 +139,7 @@ namespace norvavia.Tests
                 Field(obj, id, trigger).Value = true;
                 Field(obj, id, trigger).Value = true;
                 first.Raise();
-                Assert.Same(first, ((object[])Assert.Single(events))[0]);
+                Assert.Equal(new object[] { first, 8 }, (object[])Assert.Single(events));
                 obj.TrySetMember("Gauge", second);
                 first.Raise();
                 second.Raise();
@@ -147,6 +148,21 @@ namespace norvavia.Tests
                 obj.TrySetMember("Gauge", null);
                 Assert.Null(Field(obj, id, id).Value);
             }
+        }
+
+        [Fact]
+        public void AnElementWhoseTypeIsMissingLeavesTheOthersJoined()
+        {
+            Guid a = Guid.NewGuid(), b = Guid.NewGuid();
+            GeneralObject obj = null;
+            string log = Schema.ErrorLog(() => obj = Schema.Build(
+                TypeElement("norvavia.CSharp.Controls.Controls.TypeInterface, norvavia.CSharp.Controls", Guid.NewGuid(), "No.Such.Type, Nowhere", Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), "NULL") +
+                Schema.Attribute(a, "A", "System.String") + Schema.Attribute(b, "B", "System.String"), Schema.Connection(a, b)));
+
+            Assert.Contains("No.Such.Type", log);
+            obj.TrySetMember("A", "x");
+            Assert.Equal("x", obj.TryGetMember("B"));
+            obj.Dispose();
         }
 
         [Fact]

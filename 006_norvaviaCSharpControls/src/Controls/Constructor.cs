@@ -56,8 +56,8 @@ namespace norvavia.CSharp.Controls.Controls
             if (nlParamList.Count > 0)
             {
                 // A constructor matches only when the count and every assembly-qualified parameter
-                // type equal the Parameter nodes in the same order; the first match wins and
-                // constructorInfo stays null if none does.
+                // type equal the Parameter nodes in the same order; the first match wins, and
+                // when none does the block reports the missing constructor.
                 ConstructorInfo[] infoes = t.GetConstructors();
                 foreach (ConstructorInfo info in infoes)
                 {
@@ -104,7 +104,7 @@ namespace norvavia.CSharp.Controls.Controls
                             pt = new ManualConnectionVariable(pis[i].ParameterType);
                         }
 
-                        pt.Name = nlParamList[i].Name;
+                        pt.Name = pis[i].Name;
                         pt.Id = new Guid(nlParamList[i].Attributes["Id"].Value);
                                                 
                         parameterVariable[i] = pt;
@@ -139,6 +139,8 @@ namespace norvavia.CSharp.Controls.Controls
                 // parameterVariable stays null.
                 constructorInfo = t.GetConstructor(Type.EmptyTypes);
             }
+            if (constructorInfo == null)
+                throw new MissingMethodException(t.FullName, ".ctor");
         }
         
         private void triger_OnVariableUpdate(object sender, IVariableEventArgs e)

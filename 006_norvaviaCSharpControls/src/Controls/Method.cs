@@ -210,6 +210,9 @@ namespace norvavia.CSharp.Controls.Controls
                 function = t.GetMethod(initNode.Attributes["Function"].Value, Type.EmptyTypes);
             }
 
+            if (function == null)
+                throw new MissingMethodException(t.FullName, initNode.Attributes["Function"].Value);
+
             XmlNodeList TypeList = initNode.SelectNodes("Type");
             XmlNode nmReturn = initNode.SelectSingleNode("Return");
             

@@ -148,7 +148,7 @@ namespace norvavia.CSharp.Controls.Controls
         
         /// <summary>
         /// Every Parameter node maps to a method argument in order; the block stays without a
-        /// method when the type cannot be loaded.
+        /// method when the type cannot be loaded, and reports a method that does not match.
         /// </summary>
         public void InitProjector(XmlNode initNode, IGeneralObject parentObj)
         {
@@ -214,6 +214,9 @@ namespace norvavia.CSharp.Controls.Controls
                 // Without Parameter nodes the public parameterless overload of Function is used.
                 function = t.GetMethod(initNode.Attributes["Function"].Value, new Type[0]);
             }
+
+            if (function == null)
+                throw new MissingMethodException(t.FullName, initNode.Attributes["Function"].Value);
 
             XmlNodeList TypeList = initNode.SelectNodes("Type");
             XmlNode nmReturn = initNode.SelectSingleNode("Return");
@@ -328,6 +331,7 @@ namespace norvavia.CSharp.Controls.Controls
         {
             executeTrigger.VariableUpdate -= new VariableUpdateHandler(ExecuteTriger_Update);
 
+            if (parameterElements != null)
             foreach (IVariable var in parameterElements)
             {
                 if (var is ManualConnectionVariable)

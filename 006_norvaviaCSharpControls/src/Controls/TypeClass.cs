@@ -240,8 +240,8 @@ namespace norvavia.CSharp.Controls.Controls
                 if(myObject is IDisposable)
                 {
                     (myObject as IDisposable).Dispose();
-                    myObject = null;
                 }
+                myObject = null;
 
             }
             else if(dispose==true)
@@ -410,7 +410,7 @@ namespace norvavia.CSharp.Controls.Controls
                     MethodInfo handler2 = typeof(TypeClass).GetMethod("OnClassEvents", mTypes);
                     LocalBuilder locBuilder = generator.DeclareLocal(typeof(object[]));
                     // set construct of object
-                    generator.Emit(OpCodes.Ldc_I4_S, delegateParameters.Length);
+                    generator.Emit(OpCodes.Ldc_I4, delegateParameters.Length);
                     generator.Emit(OpCodes.Newarr, typeof(object));
                     generator.Emit(OpCodes.Stloc, locBuilder);
                     for (int i = 0; i < delegateParameters.Length; i++)
@@ -420,8 +420,10 @@ namespace norvavia.CSharp.Controls.Controls
                         // Load the index (for Stelem_Ref).
                         generator.Emit(OpCodes.Ldc_I4, i);
                         // Load the parameter (Ldarg uses 0-based index so 
-                        // increment i by 1).
-                        generator.Emit(OpCodes.Ldarg, i + 1);
+                        // increment i by 1), boxing a value type for the object array.
+                        generator.Emit(OpCodes.Ldarg, (short)(i + 1));
+                        if (delegateParameters[i].IsValueType)
+                            generator.Emit(OpCodes.Box, delegateParameters[i]);
                         // Store the delegate parameter.
                         generator.Emit(OpCodes.Stelem_Ref);
                     }
@@ -480,6 +482,8 @@ namespace norvavia.CSharp.Controls.Controls
         #region Public method for Access Variable
         public IVariable GetField(Guid id)
         {
+            if (classObject == null)
+                return null;
             // Ids are checked in order, so if two connectors share an id, the first one found is
             // returned.
             if (classObject.Id == id)
@@ -524,6 +528,8 @@ namespace norvavia.CSharp.Controls.Controls
 
         public void Dispose()
         {
+            if (classObject == null)
+                return;
             // Handlers are detached before ClearClassObjectEvent. ClearData then cannot re-enter
             // the update handlers.
             classObject.VariableBeforeUpdate -= classObject_OnVariableBeforeUpdate;
@@ -546,6 +552,7 @@ namespace norvavia.CSharp.Controls.Controls
                 foreach (var kvp in properityTriggersValue)
                 {
                     kvp.Value.VariableUpdate -= properityValue_OnUpdate;  
+                    kvp.Key.VariableUpdate -= properityTrigger_OnUpdate;
                     kvp.Key.ClearData();
                     kvp.Value.ClearData();
                 }

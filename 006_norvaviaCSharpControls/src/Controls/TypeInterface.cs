@@ -297,9 +297,11 @@ namespace norvavia.CSharp.Controls.Controls
                 {
                     ilGenerator.Emit(OpCodes.Ldloc_0);
                     ilGenerator.Emit(OpCodes.Ldc_I4, i);
-                    // Stelem_Ref stores object references, and no box instruction is emitted here,
-                    // so each event argument is stored as it arrives.
-                    ilGenerator.Emit(OpCodes.Ldarg, i + 1);
+                    // Stelem_Ref stores object references, so a value-type event argument is
+                    // boxed first.
+                    ilGenerator.Emit(OpCodes.Ldarg, (short)(i + 1));
+                    if (parameterTypes[i].IsValueType)
+                        ilGenerator.Emit(OpCodes.Box, parameterTypes[i]);
                     ilGenerator.Emit(OpCodes.Stelem_Ref);
                 }
                 
@@ -373,6 +375,8 @@ namespace norvavia.CSharp.Controls.Controls
 
         public IVariable GetField(Guid id)
         {
+            if (classObject == null)
+                return null;
             // Lookup order is value, trigger, trigger data, events, then property pairs; the first
             // matching Id wins and an unknown Id yields null.
             if (classObject.Id == id)
@@ -412,9 +416,12 @@ namespace norvavia.CSharp.Controls.Controls
         #region IDisposable Members
         public void Dispose()
         {
+            if (classObject == null)
+                return;
             classObject.VariableBeforeUpdate -= classObject_OnVariableBeforeUpdate;
             classObject.VariableUpdate -= classObject_OnVariableUpdate;
             triger.VariableUpdate -= Triger_Update;
+            ClearClassObjectEvent();
             triger.ClearData();
             trigerData.ClearData();
             classObject.ClearData();
@@ -424,6 +431,7 @@ namespace norvavia.CSharp.Controls.Controls
                 {
                     kv.Key.ClearData();
                     kv.Value.ClearData();
+                    kv.Key.VariableUpdate -= properityTrigger_OnUpdate;
                     kv.Value.VariableUpdate -= properityValue_OnUpdate;
                 }
             }

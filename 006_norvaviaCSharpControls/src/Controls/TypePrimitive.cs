@@ -441,10 +441,12 @@ namespace norvavia.CSharp.Controls.Controls
                 for (int i = 0; i < parameterTypes.Length; i++)
                 {
                     // Ldloc_0 works because paramArray is the only local. Stelem_Ref stores
-                    // references, so parameters of value types are loaded without boxing.
+                    // references, so parameters of value types are boxed first.
                     eventIL.Emit(OpCodes.Ldloc_0);
                     eventIL.Emit(OpCodes.Ldc_I4, i);
-                    eventIL.Emit(OpCodes.Ldarg, i + 1);
+                    eventIL.Emit(OpCodes.Ldarg, (short)(i + 1));
+                    if (parameterTypes[i].IsValueType)
+                        eventIL.Emit(OpCodes.Box, parameterTypes[i]);
                     eventIL.Emit(OpCodes.Stelem_Ref);
                 }
                 eventIL.Emit(OpCodes.Ldarg_0);
@@ -517,6 +519,8 @@ namespace norvavia.CSharp.Controls.Controls
         /// </summary>
         public IVariable GetField(Guid id)
         {
+            if (classObject == null)
+                return null;
             if (classObject.Id == id)
                 return classObject;
             if (triger.Id == id)
@@ -555,16 +559,23 @@ namespace norvavia.CSharp.Controls.Controls
     #endregion IObjectElement
 
         /// <summary>
-        /// Removes the handlers on the value, trigger and property value connectors and the dynamic
-        /// event handlers, then clears the data of every connector.
+        /// Removes the handlers on the value, trigger, array-size and property connectors and the
+        /// dynamic event handlers, then clears the data of every connector.
         /// </summary>
         public void Dispose()
         {
+            if (classObject == null)
+                return;
             classObject.VariableBeforeUpdate -= classObject_OnVariableBeforeUpdate;
             classObject.VariableUpdate -= classObject_OnVariableUpdate;
             triger.VariableUpdate -= Triger_Update;
             ClearClassObjectEvent();
             triger.ClearData();
+            if (trigerArraySize != null)
+            {
+                trigerArraySize.VariableUpdate -= TrigerArraySize_Update;
+                trigerArraySize.ClearData();
+            }
             trigerData.ClearData();
             classObject.ClearData();
 
@@ -573,6 +584,7 @@ namespace norvavia.CSharp.Controls.Controls
                 foreach (var item in properityTriggersValue)
                 {
                     item.Value.VariableUpdate -= properityValue_OnUpdate;
+                    item.Key.VariableUpdate -= properityTrigger_OnUpdate;
                     item.Key.ClearData();
                     item.Value.ClearData();
                 }
@@ -619,7 +631,7 @@ namespace norvavia.CSharp.Controls.Controls
                 var aqn = type.Split(',');
                 if (aqn[0].EndsWith("[]"))
                 {
-                    aqn[0] = aqn[0].TrimEnd('[', ']');
+                    aqn[0] = aqn[0].Substring(0, aqn[0].Length - 2);
                     type = string.Join(",", aqn);
                 }
             }

@@ -155,6 +155,7 @@ namespace norvavia.CSharp.Controls.Design
             obj.TrySetMember("Id", new Guid(node.Attributes["Id"].Value));
             obj.TrySetMember("Name", node.Attributes["Name"].Value);
             obj.TrySetMember("ControlType", node.Attributes["ControlType"].Value);
+            obj.TrySetMember("Property", node.Attributes["Property"].Value);
             if (node.Attributes["Index"] != null)
                 obj.InitMember("Index", node.Attributes["Index"].Value);
             obj.TrySetMember("Function", controlInit.Attributes["Function"].Value);

@@ -189,6 +189,7 @@ namespace norvavia.CSharp.Controls.Design
             obj.TrySetMember("Id", new Guid(node.Attributes["Id"].Value));
             obj.TrySetMember("Name", node.Attributes["Name"].Value);
             obj.TrySetMember("ControlType", node.Attributes["ControlType"].Value);
+            obj.TrySetMember("Property", node.Attributes["Property"].Value);
             obj.TrySetMember("Function", controlInitNode.Attributes["Function"].Value);
             obj.TrySetMember("Type", controlInitNode.Attributes["Type"].Value);
             // An empty OrgType is treated as absent, so the member stays unset rather than
@@ -403,6 +404,7 @@ namespace norvavia.CSharp.Controls.Design
                 obj.TrySetMember("TypeName", node.Attributes["TypeName"].Value);
             }
             obj.TrySetMember("ControlType", node.Attributes["ControlType"].Value);
+            obj.TrySetMember("Property", node.Attributes["Property"].Value);
             obj.TrySetMember("Function", controlInitNode.Attributes["Function"].Value);
             obj.TrySetMember("Type", controlInitNode.Attributes["Type"].Value);
             if (displayNode.Attributes["OrgType"] != null && displayNode.Attributes["OrgType"].Value != "")

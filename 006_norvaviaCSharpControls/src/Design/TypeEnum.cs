@@ -92,6 +92,7 @@ namespace norvavia.CSharp.Controls.Design
             obj.TrySetMember("Name", node.Attributes["Name"].Value);
             obj.TrySetMember("ControlType", node.Attributes["ControlType"].Value);
             obj.TrySetMember("Access", node.Attributes["Access"].Value);
+            obj.TrySetMember("Property", node.Attributes["Property"].Value);
             var ControlInit = node.SelectSingleNode("ControlInit");
             var DisplayInfo = node.SelectSingleNode("DisplayInfo");
             obj.TrySetMember("TypeName", ControlInit.Attributes["TypeName"].Value);

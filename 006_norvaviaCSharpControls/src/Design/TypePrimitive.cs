@@ -85,6 +85,7 @@ namespace norvavia.CSharp.Controls.Design
             obj.TrySetMember("Id", new Guid(node.Attributes["Id"].Value));
             obj.TrySetMember("Name", node.Attributes["Name"].Value);
             obj.TrySetMember("ControlType", node.Attributes["ControlType"].Value);
+            obj.TrySetMember("Property", node.Attributes["Property"].Value);
             obj.TrySetMember("Access", node.Attributes["Access"].Value);
             // DataType is loaded from ControlInit's Type, not from the DataType that GetXmlNode
             // writes to DisplayInfo.

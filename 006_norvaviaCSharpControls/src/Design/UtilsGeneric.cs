@@ -507,12 +507,13 @@ namespace norvavia.CSharp.Controls.Design
                         string pNewType = GetAssemblyQualifiedName(pOrgType, names);
                         // Substitution starts from the OrgType template, which has no '&', so the
                         // by-ref marker is added fresh each time and never repeats: "T,..."
-                        // becomes "System.Int32&,...".
+                        // becomes "System.Int32&,...". It goes before the first comma after the
+                        // argument list, so "List`1[[System.Int32,...]],..." becomes
+                        // "List`1[[System.Int32,...]]&,...".
                         if (parameter.TryGetMember("ByRef") != null && (bool)parameter.TryGetMember("ByRef"))
                         {
-                            string[] pp = pNewType.Split(',');
-                            pp[0] =  pp[0]+"&";
-                            pNewType = string.Join(",", pp);
+                            int cut = pNewType.IndexOf(',', pNewType.LastIndexOf(']') + 1);
+                            pNewType = cut < 0 ? pNewType + "&" : pNewType.Insert(cut, "&");
                         }
                         
                         if (parameter.TryGetMember("Type")as string != pNewType)
@@ -584,19 +585,21 @@ namespace norvavia.CSharp.Controls.Design
             // it. Example: "Dictionary<[K], [V]>" with K=String and V=Int32 gives
             // "Dictionary<String, Int32>".
             string currentType = orgType;
+            int from = 0;
             while (true)
             {
-                int start = currentType.IndexOf('[', 0);
+                int start = currentType.IndexOf('[', from);
                 if (start < 0) break;
                 // A '[' with no later ']' gives end -1 and Substring throws.
                 int end = currentType.IndexOf(']', start);
                 string found = currentType.Substring(start, end - start + 1);
                 string name = currentType.Substring(start + 1, end - start - 1);
-                // Resolution stops at the first name with no mapping, and later tokens stay
-                // unresolved.
+                // A token with no mapping, such as the brackets of an array type, stays as it is,
+                // and the search goes on after it.
                 if (!genericTypes.ContainsKey(name))
                 {
-                    return currentType;
+                    from = end + 1;
+                    continue;
                 }
                 currentType = currentType.Replace(found, genericTypes[name]);
             }

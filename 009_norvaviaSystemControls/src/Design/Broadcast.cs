@@ -94,6 +94,7 @@ namespace norvavia.System.Controls.Design
             obj.TrySetMember("Name", "Broadcast");
             obj.TrySetMember("ChannelName", controlInit.Attributes["ChannelName"].Value);
             obj.TrySetMember("ControlType",node.Attributes["ControlType"].Value);
+            obj.TrySetMember("Property",node.Attributes["Property"].Value);
             obj.InitMember("PropertyText", controlInit.Attributes["ChannelName"].Value);
             // Files without BroadcastType fall back to "Wait".
             if(node.Attributes["BroadcastType"]==null)

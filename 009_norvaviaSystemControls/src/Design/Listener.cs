@@ -87,6 +87,7 @@ namespace norvavia.System.Controls.Design
             obj.TrySetMember("ReplyNode", displayInfo.SelectSingleNode("Reply"));
             obj.TrySetMember("ReplyEnable", Convert.ToBoolean(displayInfo.Attributes["ReplyEnable"].Value));
             obj.TrySetMember("ControlType", node.Attributes["ControlType"].Value);
+            obj.TrySetMember("Property", node.Attributes["Property"].Value);
             obj.TrySetMember("ReplyId", new Guid(controlInit.Attributes["ReplyId"].Value));
             obj.InitMember("PropertyText", controlInit.Attributes["ChannelName"].Value);
             // Files without ListenerType default to "Wait".

@@ -199,6 +199,7 @@ namespace norvavia.System.Controls.Design
             obj.TrySetMember("Id",new Guid(node.Attributes["Id"].Value));
             obj.TrySetMember("Name",node.Attributes["Name"].Value);
             obj.TrySetMember("ControlType",node.Attributes["ControlType"].Value);
+            obj.TrySetMember("Property",node.Attributes["Property"].Value);
             obj.TrySetMember("Access",node.Attributes["Access"].Value);
             obj.TrySetMember("TypeName",displayInfo.Attributes["TypeName"].Value);
             obj.TrySetMember("TriggerData",new Guid(controlInit.Attributes["TriggerData"].Value));

@@ -69,6 +69,7 @@ namespace norvavia.System.Controls.Design
             obj.TrySetMember("Id", new Guid(node.Attributes["Id"].Value));
             obj.TrySetMember("Name", node.Attributes["Name"].Value);
             obj.TrySetMember("ControlType", node.Attributes["ControlType"].Value);
+            obj.TrySetMember("Property", node.Attributes["Property"].Value);
 
             IGeneralObject triger = new GeneralObject();
             triger.InitMember("Id", new Guid(controlInit.Attributes["TrigerId"].Value));

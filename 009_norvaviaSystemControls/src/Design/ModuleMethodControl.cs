@@ -192,6 +192,7 @@ namespace norvavia.System.Controls.Design
 			obj.TrySetMember("Id", new Guid(node.Attributes["Id"].Value));
 			obj.TrySetMember("Name", node.Attributes["Name"].Value);
 			obj.TrySetMember("ControlType", node.Attributes["ControlType"].Value);
+			obj.TrySetMember("Property", node.Attributes["Property"].Value);
 
 			Guid moduleId = new Guid(controlInit.Attributes["CopyObjectId"].Value);
 			obj.TrySetMember("CopyObjectId", moduleId);

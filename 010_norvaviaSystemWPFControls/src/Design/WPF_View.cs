@@ -90,6 +90,7 @@ namespace norvavia.System.WPF.Controls.Design
             obj.TrySetMember("Id", new Guid(node.Attributes["Id"].Value));
             obj.TrySetMember("Name", node.Attributes["Name"].Value);
             obj.TrySetMember("ControlType", node.Attributes["ControlType"].Value);
+            obj.TrySetMember("Property", node.Attributes["Property"].Value);
 
             obj.TrySetMember("TypeName", display.Attributes["TypeName"].Value);
             obj.TrySetMember("ViewPath", controlInit.Attributes["ViewPath"].Value);
