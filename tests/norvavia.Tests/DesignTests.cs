@@ -135,6 +135,15 @@ namespace norvavia.Tests
         }
 
         [Fact]
+        public void BroadcastDesignNamesTheChannelByTheDroppedNodesFolders()
+        {
+            Assert.Equal("Market.Quotes", norvavia.System.Controls.Design.Broadcast.GetChannelName(
+                Schema.Doc("<Channels><Folder Name='Market'><Channel Name='Quotes'><Send /></Channel></Folder></Channels>").SelectSingleNode("//Send")));
+            Assert.Equal("Market.Quotes", norvavia.System.Controls.Design.Broadcast.GetChannelName(
+                Schema.Doc("<Folder Name='Market'><Channel Name='Quotes'><Send /></Channel></Folder>").SelectSingleNode("//Send")));
+        }
+
+        [Fact]
         public void BroadcastAndReplierDesignsKeepTheirReply()
         {
             GeneralObject editor = Editor();
@@ -146,6 +155,7 @@ namespace norvavia.Tests
             Run(node);
             GeneralObject loaded = Reload(broadcast, obj, node, editor, "Id", "ControlType", "ChannelName", "BroadcastType");
             Finds(loaded, loaded, Member(loaded, "Reply"));
+            Assert.Equal(node.OuterXml, Save(loaded, editor).OuterXml);
             node.Attributes.RemoveNamedItem("BroadcastType");
             Assert.Equal("Wait", Reload(broadcast, obj, node, editor).TryGetMember("BroadcastType"));
 
@@ -239,6 +249,21 @@ namespace norvavia.Tests
             Assert.Equal(output.TryGetMember("ParameterId").ToString(), node.SelectSingleNode("ControlInit/OutputParameter/@ParameterId").Value);
             Assert.NotNull(Run(node).TryGetElement((Guid)obj.TryGetMember("Id")).GetField((Guid)output.TryGetMember("Id")));
             Finds(obj, obj, input, output);
+
+            // A method without parameters leaves both lists unset.
+            obj.TrySetMember("InputParameters", null);
+            obj.TrySetMember("OutputParameters", null);
+            Finds(obj, obj);
+        }
+
+        [Fact]
+        public void PropertyCopyDesignFindsItselfBeforeItsSource()
+        {
+            GeneralObject source = Set(Design("norvavia.System.Controls.Design.Broadcast" + System), "Id", Guid.NewGuid(), "Reply", Set(new GeneralObject(), "Id", Guid.NewGuid()));
+            GeneralObject copy = Set(Design("norvavia.System.Controls.Design.PropertyCopy" + System), "Id", Guid.NewGuid());
+            Finds(copy, copy);
+            copy.TrySetMember("CopyObject", source);
+            Finds(copy, copy, source, Member(source, "Reply"));
         }
 
         [Fact]

@@ -12,7 +12,9 @@ namespace norvavia.Tests
         /// Main holds a Module of a sub-module whose public method Negate feeds its input through
         /// a projector to its output, and a ModuleMethodControl calling methodId on it.
         /// </summary>
-        private static IObjectElement Caller(Guid methodId, Guid input, Guid output)
+        /// <param name="extra">When set, an output the method does not return, placed before output
+        /// in Index order.</param>
+        private static IObjectElement Caller(Guid methodId, Guid input, Guid output, Guid extra = default(Guid))
         {
             Guid subId = Guid.NewGuid(), method = Guid.NewGuid(), methodIn = Guid.NewGuid(), methodOut = Guid.NewGuid();
             Guid negate = Guid.NewGuid(), negateIn = Guid.NewGuid(), negateOut = Guid.NewGuid(), module = Guid.NewGuid(), caller = Guid.NewGuid();
@@ -29,7 +31,8 @@ namespace norvavia.Tests
                 Schema.Element(caller, "Negate", "norvavia.System.Controls.Controls.ModuleMethodControl, norvavia.System.Controls",
                     "CopyObjectId='" + module + "' MethodId='" + (methodId == Guid.Empty ? method : methodId) + "'>" +
                     "<InputParameter Id='" + input + "' Name='value' Type='" + int32 + "' Trigger='True' />" +
-                    "<OutputParameter Id='" + output + "' Name='result' Type='" + int32 + "' Index='0' />", "Property='Control'"));
+                    "<OutputParameter Id='" + output + "' Name='result' Type='" + int32 + "' Index='" + (extra == Guid.Empty ? 0 : 1) + "' />" +
+                    (extra == Guid.Empty ? "" : "<OutputParameter Id='" + extra + "' Name='remainder' Type='" + int32 + "' Index='0' />"), "Property='Control'"));
             string package = Schema.Package("Application.moddc", Schema.Application("Main.xml"), "Main.xml", main, "Sub.xml", sub);
             return (new ProgramModule(package).TryGetMember("Main") as IGeneralObject).TryGetElement(caller);
         }
@@ -43,6 +46,12 @@ namespace norvavia.Tests
             caller.GetField(input).Value = 12;
 
             Assert.Equal(-12, caller.GetField(output).Value);
+
+            Guid extra = Guid.NewGuid();
+            caller = Caller(Guid.Empty, input, output, extra);
+            caller.GetField(input).Value = 5;
+            Assert.Equal(-5, caller.GetField(output).Value);
+            Assert.Null(caller.GetField(extra).Value);
         }
 
         [Fact]

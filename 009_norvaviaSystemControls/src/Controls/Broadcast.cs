@@ -95,16 +95,20 @@ namespace norvavia.System.Controls.Controls
 
         /// <summary>
         /// Replies are queued, and only one pool work item is started while the working flag is
-        /// set. That item drains the whole queue.
+        /// set. That item drains the whole queue. The flag is tested and cleared under a lock on
+        /// the queue, so a reply that arrives as the item finds the queue empty starts a new one.
         /// </summary>
         private void NoWaitListenerReply_VariableUpdate(object sender, IVariableEventArgs e)
         {
             bq.Add(e.Value);
-            if (!working)
+            lock (bq)
             {
+                if (!working)
+                {
 
-                working = true;
-                ThreadPool.QueueUserWorkItem(ReplyMessage);
+                    working = true;
+                    ThreadPool.QueueUserWorkItem(ReplyMessage);
+                }
             }
         }
 
@@ -119,13 +123,19 @@ namespace norvavia.System.Controls.Controls
 
             object s;
 
-            while (bq.TryTake(out s))
+            while (true)
             {
+                lock (bq)
+                {
+                    if (!bq.TryTake(out s))
+                    {
+                        working = false;
+                        return;
+                    }
+                }
                 Reply.Value = s;
                 Reply.ClearData();
             }
-            
-            working = false;
         }
 
         /// <summary>
@@ -143,6 +153,7 @@ namespace norvavia.System.Controls.Controls
         {
             Message.VariableUpdate -= WaitMessage_OnUpdate;
             Message.VariableUpdate -= NoWaitMessage_OnUpdate;
+            listenerReply.VariableUpdate -= NoWaitListenerReply_VariableUpdate;
             Message.ClearData();
             Reply.ClearData();
         }

@@ -86,16 +86,21 @@ namespace norvavia.System.Controls.Controls
 
         /// <summary>
         /// Messages are queued, and one pool work item drains them while the working flag is set.
+        /// The flag is tested and cleared under a lock on the queue, so a message that arrives as
+        /// the item finds the queue empty starts a new one.
         /// </summary>
         private void NoWaitChannel_OnUpdate(object sender, IChannelEventArgs e)
         {
             bq.Add(e.Value);
-            if (!working)
+            lock (bq)
             {
+                if (!working)
+                {
 
-                working = true;
+                    working = true;
 
-                ThreadPool.QueueUserWorkItem(DoWork);
+                    ThreadPool.QueueUserWorkItem(DoWork);
+                }
             }
 
         }
@@ -109,15 +114,22 @@ namespace norvavia.System.Controls.Controls
 
             object s;
             
-          while(bq.TryTake(out s))
+          while(true)
             {
+                lock (bq)
+                {
+                    if (!bq.TryTake(out s))
+                    {
+                        working = false;
+                        return;
+                    }
+                }
                 object[] a = s as object[];
                 messageReply = a[0] as IVariable;
                 Message.Value = a[1];
 
                 Message.ClearData();
             }
-            working = false;
         }
 
         public IVariable GetField(Guid id)

@@ -299,6 +299,8 @@ namespace norvavia.System.Controls.Controls
 
         public void Dispose()
         {
+            // The current object's properties stop reporting to this proxy.
+            ModduleObject_VariableBeforeUpdate(moduleObject, null);
             triger.VariableUpdate -= Triger_Update;
             moduleObject.VariableBeforeUpdate -= ModduleObject_VariableBeforeUpdate;
             moduleObject.VariableUpdate -= ModduleObject_VariableUpdate;

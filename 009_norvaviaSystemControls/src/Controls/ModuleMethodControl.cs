@@ -171,10 +171,11 @@ namespace norvavia.System.Controls.Controls
                     {
                         // Outputs are assigned in ascending Index order. Each output takes the
                         // returned element at its own schema position. For example, with 3 outputs
-                        // and only 2 returned values, only the first 2 entries of the sorted order
-                        // are written.
-                        for (int q = 0; q < returnValue.Length && q < triggerOrder.Count; q++)
-                            outputparameters[triggerOrder[q].Order].Value = returnValue[triggerOrder[q].Order];
+                        // and only 2 returned values, the outputs at schema positions 0 and 1 are
+                        // written, and the third is left as it is.
+                        for (int q = 0; q < triggerOrder.Count; q++)
+                            if (triggerOrder[q].Order < returnValue.Length)
+                                outputparameters[triggerOrder[q].Order].Value = returnValue[triggerOrder[q].Order];
 
                     }
                     // The temporary result variable is cleared after its values have been copied

@@ -50,9 +50,9 @@ namespace norvavia.System.Controls.Design
             XmlNode parent = node.ParentNode;
             channelName.Append(parent.Attributes["Name"].Value);
             parent = parent.ParentNode;
-            // Stops at "Channels" or at the document root, so a node outside a Channels tree
-            // collects names up to the top.
-            while (parent != null && parent.Name != "Channels")
+            // Stops at "Channels" or at the document, so a node outside a Channels tree collects
+            // names up to the top element.
+            while (parent != null && !(parent is XmlDocument) && parent.Name != "Channels")
             {
                 channelName.Insert(0,parent.Attributes["Name"].Value + ".");
                 parent = parent.ParentNode;

@@ -276,6 +276,7 @@ namespace norvavia.System.Controls.Design
 					opcObj.InitMember("TypeName", item.TryGetMember("TypeName").ToString());
 					
 					opcList.Add(opcObj);
+					i++;
 				}
 				obj.TrySetMember("OutputParameters", opcList);
 			}
@@ -296,8 +297,8 @@ namespace norvavia.System.Controls.Design
 
             ObservableCollection<IGeneralObject> ipcList = obj.TryGetMember("InputParameters") as ObservableCollection<IGeneralObject>;
 			IGeneralObject item;
-            // This loop and the one for outputs assume both lists are set; Init and LoadXml leave
-            // a list unset when the method has no such parameters.
+            // Init and LoadXml leave a list unset when the method has no such parameters.
+            if(ipcList != null)
             foreach(IGeneralObject ipcObj in ipcList)
 			{
 				item = ipcObj;
@@ -309,6 +310,7 @@ namespace norvavia.System.Controls.Design
 			}
 
             ObservableCollection<IGeneralObject> opcList = obj.TryGetMember("OutputParameters") as ObservableCollection<IGeneralObject>;
+            if(opcList != null)
             foreach(IGeneralObject opcObj in opcList)
 			{
 				item = opcObj;

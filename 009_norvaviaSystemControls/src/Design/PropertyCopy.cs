@@ -80,21 +80,25 @@ namespace norvavia.System.Controls.Design
 				IProperty copyObjectElement = copyObj.TryGetAttributeElement("View");
 				FrameworkElement view = copyObjectElement.Colon() as FrameworkElement;
 				view.DataContext = copyObj;
+				obj.TrySetMember("CopyObject", copyObj);
 				obj.TrySetMember("CopyObjectView", view);
 			}
         }
 
         /// <summary>
-        /// A match on the source object replaces a match on this item's own Id, since the delegated
-        /// lookup runs last.
+        /// A match on this item's own Id is returned at once; any other Id is looked up in the
+        /// source object, when there is one.
         /// </summary>
         public static void FindField(IGeneralObject obj, Guid id, out object result)
 		{
 			result = null;
 			if((Guid)obj.TryGetMember("Id") == id)
+			{
 				result = obj;
+				return;
+			}
 			IGeneralObject copyObject = obj.TryGetMember("CopyObject") as IGeneralObject;
-			if(copyObject.ContainMethod("FindField"))
+			if(copyObject != null && copyObject.ContainMethod("FindField"))
 			{
 				result = copyObject.ExecuteMethod("FindField", id);
 			}
